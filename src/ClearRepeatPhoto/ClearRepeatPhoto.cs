@@ -95,7 +95,7 @@ namespace ClearRepeatPhoto
                 if ((fileName.IndexOf(".jpg") >= 0) | (fileName.IndexOf(".png") >= 0) | (fileName.IndexOf(".tiff") >= 0) | (fileName.IndexOf(".bmp") >= 0) | (fileName.IndexOf(".tif") >= 0))
                 {
 
-                    Bitmap bitmap = new Bitmap(fileName);
+                    Bitmap bitmap = new Bitmap(fileInfoList[i].FullName);
                     bitmap = ImageUtil.keepRateChangeImageSize(bitmap, 200);
 
 
