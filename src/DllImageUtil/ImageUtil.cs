@@ -19,8 +19,9 @@ namespace DllImageUtil
         {
             int width = Math.Min(a.Width, b.Width);
             int height = Math.Min(a.Height, b.Height);
-            Bitmap bmpA = resize(a, width, height);
-            Bitmap bmpB = resize(b, width, height);
+            Size size = new Size(width, height);
+            Bitmap bmpA = a.Size == size ? a : resize(a, width, height);
+            Bitmap bmpB = b.Size == size ? b : resize(b, width, height);
 
             double diff = 0;
             for (int y = 0; y < height; y++)
