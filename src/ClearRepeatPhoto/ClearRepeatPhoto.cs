@@ -168,7 +168,7 @@ namespace ClearRepeatPhoto
                     }
 
           // calculate the similarity between two images
-                    double similarity = ImageUtil.xsdsf9(bitmap01, bitmap02, false);
+                    double similarity = ImageUtil.getSimilarity(bitmap01, bitmap02, false);
 
                     Console.WriteLine(fileName01);
                     

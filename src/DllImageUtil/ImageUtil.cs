@@ -15,7 +15,7 @@ namespace DllImageUtil
         }
 
         // similarity of two pictures from 0 to 1, compared at one common size; gray compares brightness only
-        public static double xsdsf9(Bitmap a, Bitmap b, bool gray)
+        public static double getSimilarity(Bitmap a, Bitmap b, bool gray)
         {
             int width = Math.Min(a.Width, b.Width);
             int height = Math.Min(a.Height, b.Height);

@@ -114,13 +114,13 @@ namespace ClearRepeatPhoto.Tests
         }
 
         [Fact]
-        public void xsdsf9IsOneForTheSamePixelsKeepsOtherSizesAndIsBelowTheValveForOtherColours()
+        public void getSimilarityIsOneForTheSamePixelsKeepsOtherSizesAndIsBelowTheValveForOtherColours()
         {
             Bitmap blue = picture(Color.White, Color.Blue, 200, 150);
 
-            Assert.Equal(1.0, ImageUtil.xsdsf9(blue, (Bitmap)blue.Clone(), false), 6);
-            Assert.True(ImageUtil.xsdsf9(blue, picture(Color.White, Color.Blue, 100, 75), false) >= 0.97);
-            Assert.True(ImageUtil.xsdsf9(blue, picture(Color.White, Color.Red, 200, 150), false) < 0.97);
+            Assert.Equal(1.0, ImageUtil.getSimilarity(blue, (Bitmap)blue.Clone(), false), 6);
+            Assert.True(ImageUtil.getSimilarity(blue, picture(Color.White, Color.Blue, 100, 75), false) >= 0.97);
+            Assert.True(ImageUtil.getSimilarity(blue, picture(Color.White, Color.Red, 200, 150), false) < 0.97);
         }
     }
 }
