@@ -49,8 +49,7 @@ namespace ClearRepeatPhoto
                     string[] spArr = str.Split(new string[] { "::" }, StringSplitOptions.None);
                     try
                     {
-                        float valveValue = Convert.ToSingle(spArr[1]);
-                        valve = valveValue;
+                        valve = Convert.ToSingle(spArr[1]);
 
                     }
                     catch
